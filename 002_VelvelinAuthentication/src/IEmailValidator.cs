@@ -1,0 +1,7 @@
+namespace Velvelin.Authentication
+{
+    public interface IEmailValidator
+    {
+        bool IsValidEmail(string email);
+    }
+}
