@@ -7,7 +7,7 @@ namespace Velvelin.Authentication
     {
         public string HashPassword(string password)
         {
-            var salt = BCrypt.Net.BCrypt.GenerateSalt(12, SaltRevision.Revision2B);
+            var salt = BCrypt.Net.BCrypt.GenerateSalt(12, 'b');
             System.Security.Cryptography.SHA256 sha256Hash = System.Security.Cryptography.SHA256.Create();
 
             return BCrypt.Net.BCrypt.HashPassword(Encoding.UTF8.GetString(sha256Hash.ComputeHash(Encoding.UTF8.GetBytes(password))), salt);
