@@ -228,7 +228,7 @@ namespace Velvelin.Authentication.Data.SqlServer
 
         public RepositoryResult UpdateAvatar(Guid id, byte[] avatarContent, string avatarContentType)
         {
-            string sql = "UPDATE [Identity] SET [AvatarContent] = @avatarContent, [AvatarContentType] = @avatarContentType WHERE [Id] = @id";
+            string sql = "UPDATE [Identity] SET [AvatarContent] = @avatarContent, [AvatarContentType] = @avatarContentType, [AvatarRevision] = [AvatarRevision] + 1 WHERE [Id] = @id";
             int result = DbConnection.Execute(sql, new { id = id, avatarContent = avatarContent, avatarContentType = avatarContentType });
             if (result == 0)
                 return new RepositoryResult { Status = RepositoryResultStatus.RecordNotFound };

@@ -342,4 +342,11 @@ namespace Security.Tests.Database
         {
         }
     }
+
+    public class SqlServerAuthenticationJobTests : AuthenticationJobTests
+    {
+        public SqlServerAuthenticationJobTests() : base(new SqlServerBackend())
+        {
+        }
+    }
 }

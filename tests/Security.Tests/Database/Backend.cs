@@ -4,7 +4,9 @@ using MigrationManager;
 using MySqlConnector;
 using Velvelin.Authentication.Data;
 using Velvelin.Authentication.Data.Migrations.Common;
+using SqlServerStandIn;
 using MySql = Velvelin.Authentication.Data.MySql;
+using SqlServer = Velvelin.Authentication.Data.SqlServer;
 
 namespace Security.Tests.Database
 {
@@ -61,5 +63,25 @@ namespace Security.Tests.Database
         public override IRoleRepository RoleRepository(IDbConnection connection) => new MySql.RoleRepository(connection);
 
         public override IPasswordResetTokenRepository PasswordResetTokenRepository(IDbConnection connection) => new MySql.PasswordResetTokenRepository(connection);
+    }
+
+    /// <summary>
+    /// SQL Server's repositories and migrations on the SQLite stand-in, a new file per test.
+    /// </summary>
+    public class SqlServerBackend : Backend
+    {
+        private readonly string _connectionString = $"Data Source={System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"velvelin-{Guid.NewGuid()}.db")}";
+
+        public override DbProviderType Provider => DbProviderType.SqlServer;
+
+        public override IDbConnection Connect() => new SqlServerConnection(_connectionString);
+
+        public override IIdentityRepository IdentityRepository(IDbConnection connection) => new SqlServer.IdentityRepository(connection);
+
+        public override IOrganisationRepository OrganisationRepository(IDbConnection connection) => new SqlServer.OrganisationRepository(connection);
+
+        public override IRoleRepository RoleRepository(IDbConnection connection) => new SqlServer.RoleRepository(connection);
+
+        public override IPasswordResetTokenRepository PasswordResetTokenRepository(IDbConnection connection) => new SqlServer.PasswordResetTokenRepository(connection);
     }
 }

@@ -139,4 +139,11 @@ namespace Security.Tests.Database
         {
         }
     }
+
+    public class SqlServerMigrationTests : MigrationTests
+    {
+        public SqlServerMigrationTests() : base(new SqlServerBackend())
+        {
+        }
+    }
 }
