@@ -12,6 +12,11 @@ namespace Normetra.InspectionsApp
         public string CustomerCacheFileName { get; set; }
 
         /// <summary>
+        /// Values of earlier submitted inspections, offered as suggestions.
+        /// </summary>
+        public string HistoryCacheFileName { get; set; }
+
+        /// <summary>
         /// Directories for the in-progress, pending-upload and finished inspection stages.
         /// </summary>
         public string InspectionInProgressCachePath { get; set; }
@@ -34,6 +39,7 @@ namespace Normetra.InspectionsApp
                 CurrentCredentialsCacheFileName = Path.Combine(cacheDirectory, "CurrentCredentials.json"),
                 CredentialsCacheFileName = Path.Combine(cacheDirectory, "Credentials.json"),
                 CustomerCacheFileName = Path.Combine(cacheDirectory, "Customers.json"),
+                HistoryCacheFileName = Path.Combine(cacheDirectory, "History.json"),
                 InspectionInProgressCachePath = Path.Combine(cacheDirectory, "InProgress"),
                 InspectionPendingUploadCachePath = Path.Combine(cacheDirectory, "Upload"),
                 InspectionCachePath = Path.Combine(cacheDirectory, "Finished")

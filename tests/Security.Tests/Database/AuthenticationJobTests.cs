@@ -208,12 +208,11 @@ namespace Security.Tests.Database
         public void ManagesOrganisations()
         {
             AssertOutOfRange("displayName", _organisationManager.Create("Acme", true));
-            Assert.Equal(ActionStatus.Success, _organisationManager.Create("Acme", false).Status);
-            Assert.Equal(3, _organisationManager.GetAll().Count);
-
             Assert.Equal(ActionStatus.Success, _organisationManager.UpdateDisplayName(_organisationId, "Acme", true).Status);
             AssertOutOfRange("displayName", _organisationManager.UpdateDisplayName(_organisationId, "Administration", true));
             Assert.Equal(ActionStatus.Success, _organisationManager.UpdateDisplayName(_organisationId, "Acme Ltd", true).Status);
+            Assert.Equal(ActionStatus.Success, _organisationManager.Create("Acme Ltd", false).Status);
+            Assert.Equal(3, _organisationManager.GetAll().Count);
             Assert.Equal(ActionStatus.Success, _organisationManager.UpdateIsEnabled(_organisationId, false).Status);
 
             var organisation = _organisationManager.GetById(_organisationId);

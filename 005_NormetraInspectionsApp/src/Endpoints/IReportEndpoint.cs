@@ -1,0 +1,10 @@
+namespace Normetra.InspectionsApp.Endpoints
+{
+    using System.Threading.Tasks;
+    using Data;
+
+    public interface IReportEndpoint
+    {
+        Task<EndpointResponse<WithPermission<ReportSignature>>> Upload(Credentials credentials, ReportPackage reportPackage);
+    }
+}
