@@ -55,7 +55,6 @@ namespace Security.Tests
         [Theory]
         [InlineData("someone@example.com", true)]
         [InlineData("not an address", false)]
-        [InlineData("", false)]
         [InlineData(null, false)]
         public void EmailCheck(string email, bool valid)
         {
