@@ -128,6 +128,7 @@ namespace Velvelin.Authentication.Data.SqlServer
             using (IDbTransaction transaction = DbConnection.BeginTransaction())
             {
                 DbConnection.Execute("DELETE FROM [IdentityRole] WHERE [IdentityId] = @id", new { id = id }, transaction);
+                DbConnection.Execute("DELETE FROM [PasswordResetToken] WHERE [IdentityId] = @id", new { id = id }, transaction);
                 int result = DbConnection.Execute("DELETE FROM [Identity] WHERE [Id] = @id", new { id = id }, transaction);
                 if (result != 0)
                 {

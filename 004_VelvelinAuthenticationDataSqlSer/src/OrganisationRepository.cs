@@ -58,6 +58,9 @@ namespace Velvelin.Authentication.Data.SqlServer
                 string sql = "DELETE FROM [IdentityRole] WHERE [IdentityId] IN (SELECT [Id] FROM [Identity] WHERE [OrganisationId] = @id)";
                 DbConnection.Execute(sql, new { id }, transaction);
 
+                sql = "DELETE FROM [PasswordResetToken] WHERE [IdentityId] IN (SELECT [Id] FROM [Identity] WHERE [OrganisationId] = @id)";
+                DbConnection.Execute(sql, new { id }, transaction);
+
                 sql = "DELETE FROM [Identity] WHERE [OrganisationId] = @id";
                 DbConnection.Execute(sql, new { id }, transaction);
 

@@ -136,11 +136,13 @@ namespace Velvelin.Authentication.Data.MySql
 
         public RepositoryResult Delete(Guid id)
         {
-            // Role links are deleted first so no `IdentityRole` rows point to the removed
-            // identity; if the identity did not exist, the rollback also undoes that first delete.
+            // Role links and password reset tokens are deleted first so no `IdentityRole` or
+            // `PasswordResetToken` rows point to the removed identity; if the identity did not
+            // exist, the rollback also undoes those first deletes.
             using (var transaction = DbConnection.BeginTransaction())
             {
                 DbConnection.Execute("DELETE FROM `IdentityRole` WHERE `IdentityId` = @id", new { id }, transaction);
+                DbConnection.Execute("DELETE FROM `PasswordResetToken` WHERE `IdentityId` = @id", new { id }, transaction);
 
                 var result = DbConnection.Execute("DELETE FROM `Identity` WHERE `Id` = @id", new { id }, transaction);
 

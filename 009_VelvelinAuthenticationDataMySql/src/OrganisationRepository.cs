@@ -55,12 +55,13 @@ namespace Velvelin.Authentication.Data.MySql
 
         public RepositoryResult Delete(Guid id)
         {
-            // Deletes in child-to-parent order: role links, then the organisation's identities,
-            // then the organisation. If the organisation row is missing, the rollback undoes the
-            // earlier deletes.
+            // Deletes in child-to-parent order: role links and password reset tokens, then the
+            // organisation's identities, then the organisation. If the organisation row is
+            // missing, the rollback undoes the earlier deletes.
             using (var transaction = DbConnection.BeginTransaction())
             {
                 DbConnection.Execute("DELETE FROM `IdentityRole` WHERE `IdentityId` IN (SELECT `Id` FROM `Identity` WHERE `OrganisationId` = @id)", new { id }, transaction);
+                DbConnection.Execute("DELETE FROM `PasswordResetToken` WHERE `IdentityId` IN (SELECT `Id` FROM `Identity` WHERE `OrganisationId` = @id)", new { id }, transaction);
                 DbConnection.Execute("DELETE FROM `Identity` WHERE `OrganisationId` = @id", new { id }, transaction);
 
                 var result = DbConnection.Execute("DELETE FROM `Organisation` WHERE `Id` = @id", new { id }, transaction);

@@ -182,10 +182,12 @@ namespace Security.Tests.Database
         public void DeletesAnIdentityWithItsRoles()
         {
             var id = CreateIdentity();
+            _passwordResetManager.CreatePasswordResetToken(id);
 
             Assert.Equal(ActionStatus.Success, _identityManager.Delete(id).Status);
 
             Assert.Null(_identityManager.GetById(id));
+            Assert.Null(_passwordResetManager.GetPasswordResetToken(id));
             Assert.Equal(ActionStatus.Success, _roleManager.Remove(MigrationData.UserRoleId).Status);
         }
 
@@ -250,11 +252,13 @@ namespace Security.Tests.Database
         public void DeletingAnOrganisationDeletesItsMembers()
         {
             var id = CreateIdentity();
+            _passwordResetManager.CreatePasswordResetToken(id);
 
             Assert.Equal(ActionStatus.Success, _organisationManager.Delete(_organisationId).Status);
 
             Assert.Null(_organisationManager.GetById(_organisationId));
             Assert.Null(_identityManager.GetById(id));
+            Assert.Null(_passwordResetManager.GetPasswordResetToken(id));
             Assert.NotNull(_identityManager.GetByEmail("admin@auth.web"));
         }
 
