@@ -43,7 +43,7 @@ namespace Velvelin.Authentication
 
 		public ActionResult Create(string email, string password, string displayName, IList<Guid> roleIds, Guid organisationId)
 		{
-			var identityEmail = email.ToLowerInvariant();
+			var identityEmail = email?.ToLowerInvariant();
 
 			// Validation runs first, so nothing is hashed or written for bad input.
 			var createIdentityActionResult = CouldCreateIdentity(identityEmail, password, displayName, roleIds);
@@ -72,7 +72,7 @@ namespace Velvelin.Authentication
 		/// </summary>
 		public ActionResult CouldCreateIdentity(string email, string password, string displayName, IList<Guid> roleIds)
 		{
-			var identityEmail = email.ToLowerInvariant();
+			var identityEmail = email?.ToLowerInvariant();
 
 			if (String.IsNullOrWhiteSpace(identityEmail))
 				return ArgumentOutOfRangeResult.Failure("email", "You must specify an email address");
@@ -107,7 +107,7 @@ namespace Velvelin.Authentication
 
 		public IIdentity GetByEmail(string email)
 		{
-			var identityEmail = email.ToLowerInvariant();
+			var identityEmail = email?.ToLowerInvariant();
 
 			if (String.IsNullOrWhiteSpace(email))
 				return null;

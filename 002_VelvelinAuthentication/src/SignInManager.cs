@@ -30,7 +30,7 @@ namespace Velvelin.Authentication
 		{
 			IIdentity user = null;
 			var signInStatus = SignInStatus.Failed;
-			var emailAddress = email.ToLowerInvariant();
+			var emailAddress = email?.ToLowerInvariant();
 
 			if (!String.IsNullOrWhiteSpace(email) && !String.IsNullOrEmpty(password))
 			{

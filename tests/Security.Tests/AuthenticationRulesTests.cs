@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using ApplicationUtils;
 using Velvelin.Authentication;
 using Xunit;
@@ -50,6 +53,7 @@ namespace Security.Tests
             Assert.True(hashFunction.ValidatePasswordHash("Secret123", hash));
             Assert.False(hashFunction.ValidatePasswordHash("Secret124", hash));
             Assert.NotEqual(hash, hashFunction.HashPassword("Secret123"));
+            Assert.True(BCrypt.Net.BCrypt.Verify(Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("Secret123"))), hash));
         }
 
         [Theory]

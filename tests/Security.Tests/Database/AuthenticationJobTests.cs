@@ -79,6 +79,7 @@ namespace Security.Tests.Database
             CreateIdentity();
 
             AssertOutOfRange("email", _identityManager.Create(" ", "", "", null, _organisationId));
+            AssertOutOfRange("email", _identityManager.Create(null, "", "", null, _organisationId));
             AssertOutOfRange("password", _identityManager.Create("new@acme.test", " ", "", null, _organisationId));
             AssertOutOfRange("displayName", _identityManager.Create("new@acme.test", Password, " ", null, _organisationId));
             AssertOutOfRange("roleIds", _identityManager.Create("new@acme.test", Password, "New", new List<Guid>(), _organisationId));
@@ -110,6 +111,7 @@ namespace Security.Tests.Database
             Assert.Equal(new[] { "User" }, identity.Roles.Select(r => r.Name));
             Assert.Null(_identityManager.GetById(Guid.NewGuid()));
             Assert.Null(_identityManager.GetById(Guid.Empty));
+            Assert.Null(_identityManager.GetByEmail(null));
             Assert.Equal("Jo", _identityManager.GetAvatarById(id).DisplayName);
             Assert.Equal(2, _identityManager.GetAllUsers().Count);
             Assert.Equal(new[] { id }, _identityManager.GetAllUsersForOrganisation(_organisationId).Select(e => e.Id));
@@ -312,6 +314,7 @@ namespace Security.Tests.Database
         {
             var id = CreateIdentity();
             Assert.Equal(SignInStatus.Failed, _signInManager.PasswordSignIn("nobody@acme.test", Password).Status);
+            Assert.Equal(SignInStatus.Failed, _signInManager.PasswordSignIn(null, Password).Status);
 
             _organisationManager.UpdateIsEnabled(_organisationId, false);
             Assert.Equal(SignInStatus.AccountDisabled, _signInManager.PasswordSignIn("jo@acme.test", Password).Status);
