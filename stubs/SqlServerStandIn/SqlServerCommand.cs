@@ -90,8 +90,8 @@ namespace SqlServerStandIn
         /// <summary>
         /// Rewrites the T-SQL these projects send: INSERT without INTO, [dbo]. names, VARBINARY(MAX),
         /// PRIMARY KEY CLUSTERED, an index declared inside CREATE TABLE, INFORMATION_SCHEMA.TABLES
-        /// and named default constraints; text columns compare without regard to case, as under
-        /// SQL Server's default collation.
+        /// and the default constraints of added columns; text columns compare without regard to case,
+        /// as under SQL Server's default collation.
         /// </summary>
         internal static string Translate(string sql)
         {
@@ -101,9 +101,12 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"PRIMARY KEY CLUSTERED", "PRIMARY KEY", IgnoreCase);
             sql = Regex.Replace(sql, @"(NVARCHAR\(\d+\))", "$1 COLLATE NOCASE", IgnoreCase);
             sql = Regex.Replace(sql, @"INFORMATION_SCHEMA\.TABLES", "(SELECT name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'main' AS TABLE_CATALOG FROM sqlite_master WHERE type = 'table')", IgnoreCase);
-            // SQLite drops a column together with its default, so dropping the constraint first
-            // has nothing left to do.
-            sql = Regex.Replace(sql, @"ALTER TABLE\s+\S+\s+DROP CONSTRAINT\s+[^;]+;?", "", IgnoreCase);
+            // A default added with a column is a constraint that the column depends on: it is kept
+            // as an index under its name (or one made up, as SQL Server does for an unnamed one),
+            // so that SQLite refuses to drop the column until the constraint is dropped.
+            sql = Regex.Replace(sql, @"ALTER TABLE\s+(\S+)\s+ADD\s+(\S+)\s[^;]*?(?:CONSTRAINT\s+(\S+)\s+)?DEFAULT\s[^;]*;?", m =>
+                $"{m.Value.TrimEnd(';')}; CREATE INDEX {(m.Groups[3].Success ? m.Groups[3].Value : $"[DF__{m.Groups[1].Value.Trim('[', ']')}__{m.Groups[2].Value.Trim('[', ']')}]")} ON {m.Groups[1].Value} ({m.Groups[2].Value});", IgnoreCase);
+            sql = Regex.Replace(sql, @"ALTER TABLE\s+\S+\s+DROP CONSTRAINT\s+([^;\s]+)\s*;?", "DROP INDEX $1;", IgnoreCase);
 
             var table = Regex.Match(sql, @"CREATE TABLE\s+(\S+)", IgnoreCase);
             var index = Regex.Match(sql, @",\s*INDEX\s+(\S+)\s*(\([^)]*\))", IgnoreCase);
