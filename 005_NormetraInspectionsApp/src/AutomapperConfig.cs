@@ -12,9 +12,10 @@ namespace Normetra.InspectionsApp
             this.CreateMap<InspectionViewModel, Inspection>();
             this.CreateMap<InspectionPartViewModel, Part>();
             this.CreateMap<Part, InspectionPartViewModel>();
-            // A signature maps to its raw Content bytes instead of being mapped member by member.
+            // A signature maps to and from its raw Content bytes instead of being mapped member by
+            // member.
             this.CreateMap<SignatureViewModel, byte[]>().ConvertUsing(s => s.Content);
-            this.CreateMap<byte[], SignatureViewModel>();
+            this.CreateMap<byte[], SignatureViewModel>().AfterMap((bytes, signature) => signature.SetContent(bytes));
             this.CreateMap<IFileContent, Attachment>();
         }
     }

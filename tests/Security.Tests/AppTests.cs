@@ -146,7 +146,10 @@ namespace Security.Tests
         public void MapsAnInspectionToTheFormAndBack()
         {
             var mapper = Resolve<IMapper>();
-            var viewModel = mapper.Map<InspectionViewModel>(Samples.Inspection());
+            var sample = Samples.Inspection();
+            sample.EngineerSignature = new byte[] { 5 };
+            var viewModel = mapper.Map<InspectionViewModel>(sample);
+            Assert.Equal(new byte[] { 5 }, viewModel.EngineerSignature.Content);
             // As the form does: the signatures are set apart from the mapping.
             viewModel.CustomerSignature = new SignatureViewModel();
             viewModel.CustomerSignature.SetContent(new byte[] { 7 });

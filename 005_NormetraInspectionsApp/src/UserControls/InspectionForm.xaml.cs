@@ -43,10 +43,9 @@ namespace Normetra.InspectionsApp.UserControls
             LayoutRoot.DataContext = this;
             _cacheService = DependencyContainer.Resolve<ICacheService>();
             _historyService = DependencyContainer.Resolve<ILocalHistoryService>();
-            // Registered on UIElement, not this control, so it fires when any element in the
-            // application loses keyboard focus. Each registration adds another handler, so every
-            // constructed form keeps caching drafts for its whole lifetime.
-            EventManager.RegisterClassHandler(typeof(UIElement), Keyboard.PreviewLostKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnPreviewLostKeyboardFocus));
+            // Registered on this control, so it fires when an element of the form loses keyboard
+            // focus, and goes with the form.
+            PreviewLostKeyboardFocus += OnPreviewLostKeyboardFocus;
             ButtonTestData.Visibility = Visibility.Visible;
         }
 
@@ -58,8 +57,8 @@ namespace Normetra.InspectionsApp.UserControls
         /// </summary>
         private void OnPreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            // The handler is global and stays registered after ClearInspection sets Inspection to
-            // null, so this guard is what stops focus changes elsewhere from throwing.
+            // The handler stays registered after ClearInspection sets Inspection to null, so this
+            // guard is what stops focus changes in the cleared form from throwing.
             if (Inspection is null) return;
             IMapper mapper = DependencyContainer.Resolve<IMapper>();
             Inspection inspection = mapper.Map<Inspection>(Inspection);
