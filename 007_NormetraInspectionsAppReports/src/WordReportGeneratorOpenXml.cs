@@ -90,7 +90,7 @@ namespace Normetra.InspectionsApp.Reports
                         Content = memStream.ToArray(),
                         ContentType = ReportConstants.docxMimeType,
                         FileName = $"{inspection.OrderNumber} {inspection.Customer} {dateString}.docx",
-                        DateAddedUtc = DateTime.Now
+                        DateAddedUtc = DateTime.UtcNow
                     };
                     return ActionResult<IFileContent>.Success(document);
                 }
@@ -159,16 +159,17 @@ namespace Normetra.InspectionsApp.Reports
         }
 
         /// <summary>
-        /// A value with line breaks replaces the whole Text content with the value's first line,
-        /// discarding any other text that shared the element with the token.
+        /// A value with line breaks takes the token's place; the Text keeps what comes before the
+        /// token and the value's first line, and the text after the token follows the last line. A
+        /// value that is not set removes the token.
         /// </summary>
         private void ReplaceTextInTextElementWithNewLines(Text textElement, KeyValuePair<string, string> token)
         {
-            if (token.Value.Contains("\r\n"))
+            if (token.Value?.Contains("\r\n") == true)
             {
                 // The extra lines are appended at the end of the parent run, each after a Break.
                 var parentRun = textElement.Parent as Run;
-                string newValue = token.Value.Replace("\r\n", "\n");
+                string newValue = textElement.Text.Replace(token.Key, token.Value.Replace("\r\n", "\n"));
                 // "\r\n" is normalised to "\n" first, so "A\r\nB" gives the lines "A" and "B".
                 string[] textLines = newValue.Split(new string[]{"\n"}, StringSplitOptions.None);
                 textElement.Text = textLines.First();
@@ -201,7 +202,10 @@ namespace Normetra.InspectionsApp.Reports
                 para.InsertAfterSelf(new Paragraph());
                 para.Remove();
 
-                AddImageToDocument(mainDocPart, imageContent, newPara);
+                // Without a signature the placeholder paragraph is still removed, and no picture
+                // is added.
+                if (imageContent != null)
+                    AddImageToDocument(mainDocPart, imageContent, newPara);
 
                 return;
             }

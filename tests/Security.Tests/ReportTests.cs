@@ -79,6 +79,8 @@ namespace Security.Tests
                 var contact = body.Descendants<Text>().Single(t => t.Text == "{Contact}");
                 contact.Text = "{Con";
                 contact.Parent.InsertAfterSelf(new Run(new Text("tact}")));
+                // A multi-line value can share its Text with other text and tokens.
+                body.Descendants<Text>().Single(t => t.Text == "{EngineersReport}").Text = "Notes: {EngineersReport} by {Engineer}";
                 body.Descendants<TableRow>().First().AppendChild(new TableCell());
             });
 
@@ -100,9 +102,23 @@ namespace Security.Tests
             Assert.Equal("", RowValue(report, "Labour", 1));
             Assert.Contains("ORD-1 again", report.InnerText);
 
-            var reportRun = report.Descendants<Run>().Single(r => r.InnerText.StartsWith("Line one"));
-            Assert.Equal(new[] { "Line one", "", "Line two" }, reportRun.ChildElements.Where(e => e is Text || e is Break).Select(e => e.InnerText));
+            var reportRun = report.Descendants<Run>().Single(r => r.InnerText.StartsWith("Notes: Line one"));
+            Assert.Equal(new[] { "Notes: Line one", "", "Line two by Sam" }, reportRun.ChildElements.Where(e => e is Text || e is Break).Select(e => e.InnerText));
             Assert.All(report.Descendants<TableCell>(), cell => Assert.NotEmpty(cell.Elements<Paragraph>()));
+        }
+
+        [Fact]
+        public void CreateReportLeavesUnsetFieldsAndMissingSignaturesBlank()
+        {
+            var inspection = Samples.Inspection();
+            inspection.OrderNumber2 = null;
+
+            var result = new WordReportGeneratorOpenXml().CreateReport(new Document { Content = File.ReadAllBytes(Samples.TemplatePath) }, inspection);
+
+            Assert.Equal(ActionStatus.Success, result.Status);
+            var text = Samples.Open(result.Entity.Content).InnerText;
+            Assert.DoesNotContain("{OrderNumber2}", text);
+            Assert.DoesNotContain("Signature}", text);
         }
 
         [Fact]
