@@ -18,6 +18,7 @@ namespace Velvelin.DependencyInjection
         private static Dictionary<Type, Lifetime>     _scopes;
         private static Dictionary<Type, object>       _singletons;
         private static Dictionary<Type, Func<object>> _constructors;
+        private static HashSet<Type>                  _resolving;
 
 
         /// <summary>
@@ -30,6 +31,7 @@ namespace Velvelin.DependencyInjection
             _scopes                 = new Dictionary<Type, Lifetime>();
             _singletons             = new Dictionary<Type, object>();
             _constructors           = new Dictionary<Type, Func<object>>();
+            _resolving              = new HashSet<Type>();
         }
 
 
@@ -117,6 +119,11 @@ namespace Velvelin.DependencyInjection
 
             var implementationType = _serviceImplementations[serviceType];
 
+            // A service met again while its own constructor parameters are resolved depends on
+            // itself, and would otherwise be resolved without end.
+            if (!_resolving.Add(serviceType))
+                { throw new DependencyInjectionException($"Cannot resolve service {serviceType}: Its constructor depends on the service itself."); }
+
             try
             {
                 // The type initializer appears among declared constructors, so static ones are
@@ -145,6 +152,10 @@ namespace Velvelin.DependencyInjection
             catch (ArgumentException argumentException)
             {
                 throw new DependencyInjectionException($"Error creating instance of implementation class {implementationType} for service {serviceType}: {argumentException.Message}.", argumentException);
+            }
+            finally
+            {
+                _resolving.Remove(serviceType);
             }
         }
     }

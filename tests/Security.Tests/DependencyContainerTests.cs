@@ -18,6 +18,14 @@ namespace Security.Tests
         {
             public NeedsNumber(int number) { }
         }
+        public class Chicken
+        {
+            public Chicken(Egg egg) { }
+        }
+        public class Egg
+        {
+            public Egg(Chicken chicken) { }
+        }
         public class TwoConstructors
         {
             public TwoConstructors() { }
@@ -68,11 +76,14 @@ namespace Security.Tests
             DependencyContainer.RegisterTransient<Alarm>();
             DependencyContainer.RegisterTransient<NeedsNumber>();
             DependencyContainer.RegisterTransient<TwoConstructors>();
+            DependencyContainer.RegisterSingleton<Chicken>();
+            DependencyContainer.RegisterTransient<Egg>();
             DependencyContainer.RegisterTransient<IClock>(() => throw new InvalidOperationException("broken"));
 
             Assert.Contains("not registered", Assert.Throws<DependencyInjectionException>(() => DependencyContainer.Resolve<Clock>()).Message);
             Assert.Contains("not a class", Assert.Throws<DependencyInjectionException>(() => DependencyContainer.Resolve<NeedsNumber>()).Message);
             Assert.Contains("more than one constructor", Assert.Throws<DependencyInjectionException>(() => DependencyContainer.Resolve<TwoConstructors>()).Message);
+            Assert.Contains("depends on the service itself", Assert.Throws<DependencyInjectionException>(() => DependencyContainer.Resolve<Chicken>()).Message);
             Assert.Contains("custom constructor", Assert.Throws<DependencyInjectionException>(() => DependencyContainer.Resolve<Alarm>()).Message);
             Assert.Throws<ArgumentException>(() => DependencyContainer.RegisterSingleton<Alarm>());
         }
