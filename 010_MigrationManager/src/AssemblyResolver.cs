@@ -55,14 +55,14 @@ namespace MigrationManager
         {
             // GetTypes throws if any type in the library cannot be loaded, so one broken type
             // stops discovery of all of them.
-            var supportedTypes = migrationAssembly.GetTypes().Where((type) => DoesTypeSupportInterface(type, migrationType));
+            var supportedTypes = migrationAssembly.GetTypes().Where((type) => !type.IsAbstract && DoesTypeSupportInterface(type, migrationType));
 
             var migrations = new List<Migration>();
 
             foreach (var supportedType in supportedTypes)
             {
-                // Every matching type needs a public parameterless constructor; the abstract bases
-                // and anything else that cannot be created make CreateInstance throw.
+                // Abstract bases are passed over; every other matching type needs a public
+                // parameterless constructor, or CreateInstance throws.
                 var migration = Activator.CreateInstance(supportedType);
 
                 migrations.Add((Migration)migration);

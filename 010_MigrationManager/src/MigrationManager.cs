@@ -119,7 +119,7 @@ namespace MigrationManager
 
             RaiseMigrationEvent($"Latest migration applied: {(string.IsNullOrEmpty(latestMigrationApplied) ? "No current migrations" : latestMigrationApplied)}", SeverityLevel.Information);
 
-            // With no history the transaction is left open here and committed only when the
+            // With no history the transaction is left open here and rolled back only when the
             // repository is disposed.
             if (!string.IsNullOrEmpty(latestMigrationApplied))
             {

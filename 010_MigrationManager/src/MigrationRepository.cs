@@ -104,12 +104,12 @@ namespace MigrationManager
         }
 
         /// <summary>
-        /// Disposing with an open transaction commits it, never rolls it back.
+        /// Disposing with an open transaction rolls it back, never commits it.
         /// </summary>
         public void Dispose()
         {
             if (Transaction != null)
-                Commit();
+                Rollback();
         }
     }
 }

@@ -100,6 +100,11 @@ namespace Security.Tests.Database
 
             Assert.Contains("Failed to apply migration '_004_Failing'. Rolling back.", _messages);
             Assert.Contains("    Reason: renamed, then refused", _messages);
+            using (var repository = new MigrationRepository(_backend.Connect(), "Velvelin"))
+            {
+                repository.BeginTransaction();
+                repository.AddAppliedMigration("_004_Interrupted");
+            }
             using (var connection = Open())
             {
                 Assert.Equal(3, History(connection).Length);
@@ -129,6 +134,27 @@ namespace Security.Tests.Database
             {
                 return new MigrationResult(true);
             }
+        }
+    }
+
+    public class AssemblyResolverTests
+    {
+        public abstract class MigrationWithHelpers : MySqlMigration
+        {
+            public override MigrationResult Down(IDbTransaction transaction) => new MigrationResult(true);
+        }
+
+        public class _001_FromHelpers : MigrationWithHelpers
+        {
+            public override MigrationResult Up(IDbTransaction transaction) => new MigrationResult(true);
+        }
+
+        [Fact]
+        public void DiscoveryPassesOverAnAbstractBaseOfTheProvidersMigrations()
+        {
+            var migrations = new AssemblyResolver().DiscoverMigrations(typeof(AssemblyResolverTests).Assembly.Location, DbProviderType.MySql);
+
+            Assert.Equal(new[] { "_001_FromHelpers" }, migrations.Select(m => m.Id));
         }
     }
 
