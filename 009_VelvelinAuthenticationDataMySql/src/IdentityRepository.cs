@@ -30,8 +30,9 @@ namespace Velvelin.Authentication.Data.MySql
             var id = Guid.NewGuid();
 
             // The identity insert and all its role links share this transaction, so a failure on
-            // any role rolls back the new identity as well.
-            var transaction = DbConnection.BeginTransaction();
+            // any role rolls back the new identity as well; an insert that throws rolls it back
+            // when it is disposed.
+            using var transaction = DbConnection.BeginTransaction();
 
             // A new account always starts enabled, unlocked and with a lockout count of zero; the
             // Guid is made here, so the caller cannot choose it.

@@ -91,13 +91,17 @@ namespace Security.Tests.Database
         }
 
         [Fact]
-        public void CreateIdentityWithAnUnknownRoleLeavesNoIdentity()
+        public void CreateIdentityThatFailsLeavesNoIdentity()
         {
             var result = Create("new@acme.test", roleId: Guid.NewGuid());
 
             Assert.IsType<DataLayerResult>(result);
             Assert.Equal("Could not create identity: Specified role not found", result.Message);
             Assert.Null(_identityManager.GetByEmail("new@acme.test"));
+
+            Assert.ThrowsAny<Exception>(() => _identities.Create("new@acme.test", "hash", "New", new List<Guid> { MigrationData.UserRoleId }, Guid.NewGuid()));
+            Assert.Null(_identityManager.GetByEmail("new@acme.test"));
+            CreateIdentity("new@acme.test");
         }
 
         [Fact]
