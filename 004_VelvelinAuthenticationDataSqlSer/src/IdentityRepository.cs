@@ -157,8 +157,7 @@ namespace Velvelin.Authentication.Data.SqlServer
         }
 
         /// <summary>
-        /// Read and write are separate statements with no transaction, so two concurrent calls can
-        /// both read the same count and store the same incremented value.
+        /// The count is raised by the update itself, so two concurrent calls each add one.
         /// </summary>
         public RepositoryResult IncrementLockOutCount(Guid id)
         {
@@ -169,7 +168,7 @@ namespace Velvelin.Authentication.Data.SqlServer
             // and also give RecordNotFound.
             if (lockoutCount != null)
             {
-                if (SetLockoutCount(id, lockoutCount.Value + 1))
+                if (DbConnection.Execute("UPDATE [Identity] SET [LockoutCount] = [LockoutCount] + 1 WHERE [Id] = @id", new { id }) != 0)
                     return new RepositoryResult { Status = RepositoryResultStatus.Ok };
                 return new RepositoryResult { Status = RepositoryResultStatus.InternalError };
             }

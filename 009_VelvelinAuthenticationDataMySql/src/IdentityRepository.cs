@@ -177,8 +177,7 @@ namespace Velvelin.Authentication.Data.MySql
         }
 
         /// <summary>
-        /// This is read then write with no transaction, so two calls at the same moment can both
-        /// read N and both store N + 1.
+        /// The count is raised by the update itself, so two calls at the same moment each add one.
         /// </summary>
         public RepositoryResult IncrementLockOutCount(Guid id)
         {
@@ -188,7 +187,7 @@ namespace Velvelin.Authentication.Data.MySql
             // writing a value.
             if (currentCount.HasValue)
             {
-                if (!SetLockoutCount(id, currentCount.Value + 1))
+                if (DbConnection.Execute("UPDATE `Identity` SET `LockoutCount` = `LockoutCount` + 1 WHERE `Id` = @id", new { id }) == 0)
                 {
 	                return new RepositoryResult
 	                {
