@@ -105,7 +105,11 @@ namespace SqlServerStandIn
             // as an index under its name (or one made up, as SQL Server does for an unnamed one),
             // so that SQLite refuses to drop the column until the constraint is dropped.
             sql = Regex.Replace(sql, @"ALTER TABLE\s+(\S+)\s+ADD\s+(\S+)\s[^;]*?(?:CONSTRAINT\s+(\S+)\s+)?DEFAULT\s[^;]*;?", m =>
-                $"{m.Value.TrimEnd(';')}; CREATE INDEX {(m.Groups[3].Success ? m.Groups[3].Value : $"[DF__{m.Groups[1].Value.Trim('[', ']')}__{m.Groups[2].Value.Trim('[', ']')}]")} ON {m.Groups[1].Value} ({m.Groups[2].Value});", IgnoreCase);
+            {
+                string tableName = m.Groups[1].Value, columnName = m.Groups[2].Value;
+                var name = m.Groups[3].Success ? m.Groups[3].Value : $"[DF__{tableName.Trim('[', ']')}__{columnName.Trim('[', ']')}]";
+                return $"{m.Value.TrimEnd(';')}; CREATE INDEX {name} ON {tableName} ({columnName});";
+            }, IgnoreCase);
             sql = Regex.Replace(sql, @"ALTER TABLE\s+\S+\s+DROP CONSTRAINT\s+([^;\s]+)\s*;?", "DROP INDEX $1;", IgnoreCase);
 
             var table = Regex.Match(sql, @"CREATE TABLE\s+(\S+)", IgnoreCase);
