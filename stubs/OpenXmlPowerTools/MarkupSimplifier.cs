@@ -1,4 +1,4 @@
-// Stand-in for OpenXmlPowerTools' markup simplifier, which is not served: only what 007 calls.
+// Stand-in for OpenXmlPowerTools' markup simplifier, which is not served: only what the report generator calls.
 // It drops proofing marks and bookmarks when asked, then merges neighbouring runs that carry the
 // same run properties, so text Word split over several runs becomes one Text.
 using System.Linq;

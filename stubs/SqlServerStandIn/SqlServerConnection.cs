@@ -1,6 +1,7 @@
 // Stand-in for a SQL Server connection (SqlConnection), which can't be had here: an ADO.NET
-// connection over SQLite (Microsoft.Data.Sqlite) that takes the T-SQL sent by 004's repositories,
-// 003's SQL Server migrations and 010's MigrationRepository and does with it what SQL Server would.
+// connection over SQLite (Microsoft.Data.Sqlite) that takes the T-SQL sent by the SQL Server
+// repositories, the SQL Server migrations and MigrationRepository and does with it what SQL Server
+// would.
 using System.Data;
 using System.Data.Common;
 using Microsoft.Data.Sqlite;
