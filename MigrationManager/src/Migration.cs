@@ -17,9 +17,9 @@ namespace MigrationManager
 
         public virtual string Id { get => _id; }
 
-        public abstract MigrationResult Up(IDbTransaction Transaction);
+        public abstract MigrationResult Up(IDbTransaction transaction);
 
-        public abstract MigrationResult Down(IDbTransaction Transaction);
+        public abstract MigrationResult Down(IDbTransaction transaction);
 
         /// <summary>
         /// Treats zero rows affected as failure, so a statement touching no rows fails the

@@ -29,7 +29,7 @@ namespace Normetra.InspectionsApp.Reports
         /// </summary>
         private uint _id = 0;
 
-        public ActionResult<IFileContent> CreateReport(IFileContent tempateDocument, Inspection inspection)
+        public ActionResult<IFileContent> CreateReport(IFileContent templateDocument, Inspection inspection)
         {
             // Ids restart at 1000 on every report, so each document gets its own sequence.
             _id = 1000;
@@ -38,7 +38,7 @@ namespace Normetra.InspectionsApp.Reports
                 using (MemoryStream memStream = new MemoryStream())
                 {
                     // Copy template into memory stream
-                    memStream.Write(tempateDocument.Content, 0, tempateDocument.Content.Length);
+                    memStream.Write(templateDocument.Content, 0, templateDocument.Content.Length);
                     // Ensure data is ready for Open Xml processing
                     var openSettings = new OpenSettings
                     {
@@ -230,7 +230,7 @@ namespace Normetra.InspectionsApp.Reports
             }
 
             // The relationship id links the blip below to the stored image part.
-            string rId2 = mainDocPart.GetIdOfPart(imagePart);
+            string relationshipId = mainDocPart.GetIdOfPart(imagePart);
 
             var run = new Run(
                 new DocumentFormat.OpenXml.Wordprocessing.Drawing(
@@ -272,7 +272,7 @@ namespace Normetra.InspectionsApp.Reports
                                         {
                                             // This must be the relationship id of the image part,
                                             // or the picture shows as broken.
-                                            Embed = rId2,
+                                            Embed = relationshipId,
                                             CompressionState =
                                             A.BlipCompressionValues.Print
                                         },

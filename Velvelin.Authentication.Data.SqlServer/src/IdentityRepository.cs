@@ -286,8 +286,8 @@ namespace Velvelin.Authentication.Data.SqlServer
         /// </summary>
         public bool RemoveRoleFromIdentity(Guid identityId, Guid roleId)
         {
-            int existing = DbConnection.Execute("DELETE FROM [IdentityRole] WHERE [IdentityId]=@identityId AND [RoleId]=@roleId", new { identityId = identityId, roleId = roleId });
-            return existing != 0;
+            int result = DbConnection.Execute("DELETE FROM [IdentityRole] WHERE [IdentityId]=@identityId AND [RoleId]=@roleId", new { identityId = identityId, roleId = roleId });
+            return result != 0;
         }
 
         /// <summary>

@@ -37,8 +37,8 @@ namespace Velvelin.Authentication
 		/// </summary>
 		public ActionResult Create(string email, string password, string displayName, IList<Guid> roleIds, IOrganisation organisation)
 		{
-			var organisationid = organisation == null ? Guid.Empty : organisation.Id;
-			return Create(email, password, displayName, roleIds, organisationid);
+			var organisationId = organisation == null ? Guid.Empty : organisation.Id;
+			return Create(email, password, displayName, roleIds, organisationId);
 		}
 
 		public ActionResult Create(string email, string password, string displayName, IList<Guid> roleIds, Guid organisationId)

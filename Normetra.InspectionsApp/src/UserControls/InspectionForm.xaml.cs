@@ -70,7 +70,7 @@ namespace Normetra.InspectionsApp.UserControls
         {
             // Copied so the form's customer list is not changed by, and does not change, the
             // caller's list.
-            List<Customer> cutomersListCopy = new List<Customer>(customers);
+            List<Customer> customersListCopy = new List<Customer>(customers);
             if (loadCachedInspection)
             {
                 Inspection inspection = _cacheService.GetCachedInspection();
@@ -78,7 +78,7 @@ namespace Normetra.InspectionsApp.UserControls
                 // Signatures are rebuilt below instead of coming from the mapping, so each side
                 // always has a SignatureViewModel even when the cached draft had none.
                 Inspection = mapper.Map<InspectionViewModel>(inspection);
-                Inspection.Customers = cutomersListCopy;
+                Inspection.Customers = customersListCopy;
                 Inspection.CustomerSignature = new SignatureViewModel();
                 // A null cached signature leaves an empty view model, which Validate then reports
                 // as missing rather than failing on null.
@@ -88,7 +88,7 @@ namespace Normetra.InspectionsApp.UserControls
             }
             else
             {
-                Inspection = new InspectionViewModel() { Customers = cutomersListCopy };
+                Inspection = new InspectionViewModel() { Customers = customersListCopy };
             }
 
             // Suggestions load in both branches, so restored and new drafts offer the same
@@ -165,8 +165,8 @@ namespace Normetra.InspectionsApp.UserControls
             var senderButton = (FrameworkElement)sender;
             // The button's DataContext is the attachment row it belongs to, so this removes
             // exactly that item.
-            var inspection = (IFileContent)senderButton.DataContext;
-            Inspection.Attachments.Remove(inspection);
+            var attachment = (IFileContent)senderButton.DataContext;
+            Inspection.Attachments.Remove(attachment);
         }
 
         private void ButtonSubmit_Clicked(object sender, RoutedEventArgs e)
