@@ -14,8 +14,6 @@ namespace MigrationManager
     {
         public IList<Migration> DiscoverMigrations(string migrationAssemblyPath, DbProviderType dbProviderType)
         {
-            Assembly migrationAssembly = null;
-
             // Resolved to an absolute path because Assembly.LoadFile does not accept a relative
             // one.
             var fullPath = Path.GetFullPath(migrationAssemblyPath);
@@ -26,7 +24,7 @@ namespace MigrationManager
 
             if (File.Exists(fullPath))
             {
-                migrationAssembly = Assembly.LoadFile(fullPath);
+                var migrationAssembly = Assembly.LoadFile(fullPath);
 
                 return GetMigrationsFromAssembly(migrationAssembly, migrationType);
             }
@@ -63,9 +61,7 @@ namespace MigrationManager
             {
                 // Abstract bases are passed over; every other matching type needs a public
                 // parameterless constructor, or CreateInstance throws.
-                var migration = Activator.CreateInstance(supportedType);
-
-                migrations.Add((Migration)migration);
+                migrations.Add((Migration)Activator.CreateInstance(supportedType));
             }
 
             // An empty result is an error, not an empty list, so a wrong path or provider is not

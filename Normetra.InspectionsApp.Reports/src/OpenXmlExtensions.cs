@@ -10,7 +10,7 @@ namespace Normetra.InspectionsApp.Reports
         /// </summary>
         public static Paragraph ContainingPara(this Text text)
         {
-            return (text.Ancestors<Paragraph>().FirstOrDefault());
+            return text.Ancestors<Paragraph>().FirstOrDefault();
         }
     }
 }

@@ -135,7 +135,7 @@ namespace Normetra.InspectionsApp.Reports
             else
             {
                 var texts = element.Descendants<Text>();
-                return (texts.FirstOrDefault(t => t.Text == text));
+                return texts.FirstOrDefault(t => t.Text == text);
             }
         }
 
@@ -235,7 +235,7 @@ namespace Normetra.InspectionsApp.Reports
             var run = new Run(
                 new DocumentFormat.OpenXml.Wordprocessing.Drawing(
                    new DW.Inline(
-                        new DW.Extent { Cx = 1609200L, Cy = fileHeight },
+                        new DW.Extent { Cx = fileWidth, Cy = fileHeight },
                         new DW.EffectExtent
                         {
                             LeftEdge = 0L,
@@ -245,7 +245,7 @@ namespace Normetra.InspectionsApp.Reports
                         },
                         new DW.DocProperties()
                         {
-                            Id = ((UInt32Value)_id++),
+                            Id = _id++,
                             Name = "Picture 1"
                         },
                         new DW.NonVisualGraphicFrameDrawingProperties(
@@ -256,7 +256,7 @@ namespace Normetra.InspectionsApp.Reports
                                     new PIC.NonVisualPictureProperties(
                                         new PIC.NonVisualDrawingProperties
                                         {
-                                            Id = ((UInt32Value)_id++),
+                                            Id = _id++,
                                             Name = "New Bitmap Image.jpg"
                                         },
                                         new PIC.NonVisualPictureDrawingProperties()),
@@ -281,7 +281,7 @@ namespace Normetra.InspectionsApp.Reports
                                     new PIC.ShapeProperties(
                                         new A.Transform2D(
                                             new A.Offset { X = 0L, Y = 0L },
-                                            new A.Extents { Cx = 1609200L, Cy = fileHeight }),
+                                            new A.Extents { Cx = fileWidth, Cy = fileHeight }),
                                         new A.PresetGeometry(
                                             new A.AdjustValueList()
                                         )
@@ -291,10 +291,10 @@ namespace Normetra.InspectionsApp.Reports
                     )
                     {
                         // Distances are in EMUs; 72000 gives a small gap above the image.
-                        DistanceFromTop = (UInt32Value)72000U,
-                        DistanceFromBottom = (UInt32Value)0U,
-                        DistanceFromLeft = (UInt32Value)0U,
-                        DistanceFromRight = (UInt32Value)0U,
+                        DistanceFromTop = 72000U,
+                        DistanceFromBottom = 0U,
+                        DistanceFromLeft = 0U,
+                        DistanceFromRight = 0U,
                         EditId = "50D07946"
                     }
                 )

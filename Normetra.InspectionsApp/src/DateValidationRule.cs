@@ -8,28 +8,18 @@ namespace Normetra.InspectionsApp
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            DateTime? date;
-
-            try
-            {
-                // An `as` cast never throws, so any non-DateTime value becomes null and is
-                // rejected below.
-                date = value as DateTime?;
-            }
-            catch (Exception)
-            {
-                return new ValidationResult(false, $"Please enter a valid date.");
-            }
+            // Any non-DateTime value becomes null and is rejected below.
+            var date = value as DateTime?;
 
             if (date == null)
             {
-                return new ValidationResult(false, $"Please enter a valid date.");
+                return new ValidationResult(false, "Please enter a valid date.");
             }
 
             // Today is midnight, so a time later today also counts as being in the future.
             if (date.Value > DateTime.Today)
             {
-                return new ValidationResult(false, $"Please enter a date not in the future.");
+                return new ValidationResult(false, "Please enter a date not in the future.");
             }
 
             return ValidationResult.ValidResult;

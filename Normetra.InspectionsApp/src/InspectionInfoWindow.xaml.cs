@@ -160,7 +160,7 @@ namespace Normetra.InspectionsApp
             }
             catch (System.Exception ex)
             {
-                MessageBox.Show("Could not save the debugging information.\r\n\r\n" + ex.Message, "Normetra Reports", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Could not save the debugging information.\r\n\r\n" + ex.Message, App.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
     }

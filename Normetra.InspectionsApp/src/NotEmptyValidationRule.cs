@@ -12,7 +12,7 @@ namespace Normetra.InspectionsApp
             // A value of only whitespace also fails the required check.
             if (string.IsNullOrWhiteSpace(str))
             {
-                return new ValidationResult(false, $"This field is required.");
+                return new ValidationResult(false, "This field is required.");
             }
 
             return ValidationResult.ValidResult;

@@ -9,7 +9,7 @@ namespace Velvelin.Authentication
 		{
 			try 
 			{
-				var addr = new System.Net.Mail.MailAddress(email);
+				new System.Net.Mail.MailAddress(email);
 				return true;
 			}
 			catch 

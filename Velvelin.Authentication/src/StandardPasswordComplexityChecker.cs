@@ -26,7 +26,7 @@ namespace Velvelin.Authentication
 
             if (!ContainsMixedCasesAndNumber(password))
             {
-                clauses.Add($"contain at least one upper case letter, one lower case letter, and a number");
+                clauses.Add("contain at least one upper case letter, one lower case letter, and a number");
             }
 
             if (exclusions != null)

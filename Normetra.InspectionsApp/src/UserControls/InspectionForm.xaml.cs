@@ -19,8 +19,8 @@ namespace Normetra.InspectionsApp.UserControls
     /// </summary>
     public partial class InspectionForm : UserControl
     {
-        private readonly ICacheService _cacheService = null;
-        private readonly ILocalHistoryService _historyService = null;
+        private readonly ICacheService _cacheService;
+        private readonly ILocalHistoryService _historyService;
 
         public static readonly DependencyProperty InspectionProperty = DependencyProperty.Register(nameof(Inspection), typeof(InspectionViewModel), typeof(InspectionForm), new PropertyMetadata(null));
 
@@ -152,7 +152,7 @@ namespace Normetra.InspectionsApp.UserControls
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show($"Could not add attachment.\r\n\r\n{ex.Message}", "Normetra Reports", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show($"Could not add attachment.\r\n\r\n{ex.Message}", App.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
 
@@ -173,11 +173,11 @@ namespace Normetra.InspectionsApp.UserControls
         {
             if (!Validate())
             {
-                MessageBox.Show("One or more fields have errors. Please review the report.", "Normetra Reports", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("One or more fields have errors. Please review the report.", App.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             
-            MessageBoxResult result = MessageBox.Show("This report is complete, do you want to submit it?", "Normetra Reports", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            MessageBoxResult result = MessageBox.Show("This report is complete, do you want to submit it?", App.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
                 Submit?.Invoke(this, new EventArgs());
@@ -272,22 +272,22 @@ namespace Normetra.InspectionsApp.UserControls
             Inspection.SelectedCustomer = Inspection.Customers.First();
             Inspection.Contact = "Test Contact";
             Inspection.OrderNumber = "ORDER1234";
-            Inspection.MachineType = $"Machine A";
+            Inspection.MachineType = "Machine A";
             Inspection.CycleCount = "100000";
-            Inspection.SerialNumber = $"MA-1234";
+            Inspection.SerialNumber = "MA-1234";
             Inspection.Engineer = "Test Engineer";
             Inspection.Time = "12:34";
-            Inspection.EngineersReport = $"This is a report by the engineer.\r\nLorem ipsum dolor sit amet, consectetur adipiscing elit. Aliquam pellentesque sodales magna volutpat mattis. Nunc vitae arcu risus. Nulla scelerisque, quam dapibus pulvinar vehicula, dui nisi ultrices orci, eu venenatis est purus sit amet turpis. Nullam ac eros nec nisl sollicitudin molestie bibendum vitae dui. Aliquam lobortis velit neque, nec interdum libero pulvinar quis. Curabitur porttitor ante risus. Ut consequat metus in elit vestibulum, elementum euismod ante vulputate.\r\nNunc tempus pharetra libero ut iaculis. Phasellus elementum, neque sit amet dapibus ullamcorper, tortor magna ornare diam, at egestas est mi non lorem.";
-            Inspection.Parts[0].Description = $"Generic Part A";
-            Inspection.Parts[0].Quantity = 1 * 100;
-            Inspection.Parts[0].Source = $"Supplier A";
-            Inspection.Parts[0].PartNumber = $"PART-01";
-            Inspection.Parts[0].UnitPrice = 1 * unitPrice;
-            Inspection.Parts[0].Price = 1 * price;
-            Inspection.CustomerName = $"Test A. Contact";
-            Inspection.CustomerPosition = $"Supervisor";
-            Inspection.EngineerName = $"Test A. Enginner";
-            Inspection.OrderNumber2 = $"ORDER1234 Again";
+            Inspection.EngineersReport = "This is a report by the engineer.\r\nLorem ipsum dolor sit amet, consectetur adipiscing elit. Aliquam pellentesque sodales magna volutpat mattis. Nunc vitae arcu risus. Nulla scelerisque, quam dapibus pulvinar vehicula, dui nisi ultrices orci, eu venenatis est purus sit amet turpis. Nullam ac eros nec nisl sollicitudin molestie bibendum vitae dui. Aliquam lobortis velit neque, nec interdum libero pulvinar quis. Curabitur porttitor ante risus. Ut consequat metus in elit vestibulum, elementum euismod ante vulputate.\r\nNunc tempus pharetra libero ut iaculis. Phasellus elementum, neque sit amet dapibus ullamcorper, tortor magna ornare diam, at egestas est mi non lorem.";
+            Inspection.Parts[0].Description = "Generic Part A";
+            Inspection.Parts[0].Quantity = 100;
+            Inspection.Parts[0].Source = "Supplier A";
+            Inspection.Parts[0].PartNumber = "PART-01";
+            Inspection.Parts[0].UnitPrice = unitPrice;
+            Inspection.Parts[0].Price = price;
+            Inspection.CustomerName = "Test A. Contact";
+            Inspection.CustomerPosition = "Supervisor";
+            Inspection.EngineerName = "Test A. Enginner";
+            Inspection.OrderNumber2 = "ORDER1234 Again";
         }
         #endregion
     }
