@@ -34,7 +34,7 @@ namespace Velvelin.Authentication.Data.SqlServer
             return new RepositoryCreateResult { Status = RepositoryResultStatus.InternalError };
         }
 
-       public IOrganisation GetById(Guid id)
+        public IOrganisation GetById(Guid id)
         {
             string sql = "SELECT * FROM [Organisation] WHERE [Id] = @id";
             return DbConnection.Query<Organisation>(sql, new { id = id }).FirstOrDefault();

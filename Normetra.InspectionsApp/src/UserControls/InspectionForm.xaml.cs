@@ -96,16 +96,16 @@ namespace Normetra.InspectionsApp.UserControls
             LoadHistorySuggestions(Inspection);
         }
 
-    private void LoadHistorySuggestions(InspectionViewModel inspection)
-    {
-        // The history service comes from the container and may be unresolved; the form then works
-        // without suggestions.
-        if (inspection is null || _historyService is null) return;
+        private void LoadHistorySuggestions(InspectionViewModel inspection)
+        {
+            // The history service comes from the container and may be unresolved; the form then works
+            // without suggestions.
+            if (inspection is null || _historyService is null) return;
 
-        inspection.MachineTypeSuggestions = _historyService.GetSuggestions(HistoryField.MachineType).ToList();
-        inspection.SerialNumberSuggestions = _historyService.GetSuggestions(HistoryField.SerialNumber).ToList();
-        inspection.PartNumberSuggestions = _historyService.GetSuggestions(HistoryField.PartNumber).ToList();
-    }
+            inspection.MachineTypeSuggestions = _historyService.GetSuggestions(HistoryField.MachineType).ToList();
+            inspection.SerialNumberSuggestions = _historyService.GetSuggestions(HistoryField.SerialNumber).ToList();
+            inspection.PartNumberSuggestions = _historyService.GetSuggestions(HistoryField.PartNumber).ToList();
+        }
 
         public void ClearInspection()
         {
@@ -184,23 +184,23 @@ namespace Normetra.InspectionsApp.UserControls
             }
         }
 
-    private bool Validate()
-    {
-        var valid = true;
-        // Pairs each control with the property its binding targets; a control with no binding on
-        // that property is skipped by the null-conditional below.
-        var fieldsToValidate = new (FrameworkElement, DependencyProperty)[]
+        private bool Validate()
         {
-            (AddressTextBox, TextBox.TextProperty),
-            (ContactTextBox, TextBox.TextProperty),
-            (MachineTypeTextBox, ComboBox.TextProperty),
-            (CycleCountTextBox, TextBox.TextProperty),
-            (SerialNumberTextBox, ComboBox.TextProperty),
-            (EngineerTextBox, TextBox.TextProperty),
-            (EngineersReportTextBox, TextBox.TextProperty),
-            (CustomerNameTextBox, TextBox.TextProperty),
-            (CustomerPositionTextBox, TextBox.TextProperty)
-        };
+            var valid = true;
+            // Pairs each control with the property its binding targets; a control with no binding on
+            // that property is skipped by the null-conditional below.
+            var fieldsToValidate = new (FrameworkElement, DependencyProperty)[]
+            {
+                (AddressTextBox, TextBox.TextProperty),
+                (ContactTextBox, TextBox.TextProperty),
+                (MachineTypeTextBox, ComboBox.TextProperty),
+                (CycleCountTextBox, TextBox.TextProperty),
+                (SerialNumberTextBox, ComboBox.TextProperty),
+                (EngineerTextBox, TextBox.TextProperty),
+                (EngineersReportTextBox, TextBox.TextProperty),
+                (CustomerNameTextBox, TextBox.TextProperty),
+                (CustomerPositionTextBox, TextBox.TextProperty)
+            };
 
             foreach (var (control, property) in fieldsToValidate)
             {
@@ -234,33 +234,33 @@ namespace Normetra.InspectionsApp.UserControls
             Cancel?.Invoke(this, new EventArgs());
         }
 
-    private void GetCustomerSignature_Click(object sender, MouseButtonEventArgs e)
-    {
-        SignatureWindow sigWin = new SignatureWindow();
-        sigWin.Title = "Customer Signature";
-        sigWin.Owner = Application.Current.MainWindow;
-        if (sigWin.ShowDialog() == true)
-            Inspection.CustomerSignature.SetContent(sigWin.Signature);
-    }
+        private void GetCustomerSignature_Click(object sender, MouseButtonEventArgs e)
+        {
+            SignatureWindow sigWin = new SignatureWindow();
+            sigWin.Title = "Customer Signature";
+            sigWin.Owner = Application.Current.MainWindow;
+            if (sigWin.ShowDialog() == true)
+                Inspection.CustomerSignature.SetContent(sigWin.Signature);
+        }
 
-    private void ClearCustomerSignature_Click(object sender, RoutedEventArgs e)
-    {
-        Inspection.CustomerSignature.SetContent(null);
-    }
+        private void ClearCustomerSignature_Click(object sender, RoutedEventArgs e)
+        {
+            Inspection.CustomerSignature.SetContent(null);
+        }
 
-    private void GetEngineerSignature_Click(object sender, MouseButtonEventArgs e)
-    {
-        SignatureWindow sigWin = new SignatureWindow();
-        sigWin.Title = "Engineer Signature";
-        sigWin.Owner = Application.Current.MainWindow;
-        if (sigWin.ShowDialog() == true)
-            Inspection.EngineerSignature.SetContent(sigWin.Signature);
-    }
+        private void GetEngineerSignature_Click(object sender, MouseButtonEventArgs e)
+        {
+            SignatureWindow sigWin = new SignatureWindow();
+            sigWin.Title = "Engineer Signature";
+            sigWin.Owner = Application.Current.MainWindow;
+            if (sigWin.ShowDialog() == true)
+                Inspection.EngineerSignature.SetContent(sigWin.Signature);
+        }
 
-    private void ClearEngineerSignature_Click(object sender, RoutedEventArgs e)
-    {
-        Inspection.EngineerSignature.SetContent(null);
-    }
+        private void ClearEngineerSignature_Click(object sender, RoutedEventArgs e)
+        {
+            Inspection.EngineerSignature.SetContent(null);
+        }
 
         private void ButtonTestData_Clicked(object sender, RoutedEventArgs e)
         {
