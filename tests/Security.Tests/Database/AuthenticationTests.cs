@@ -14,7 +14,7 @@ namespace Security.Tests.Database
     /// <summary>
     /// Velvelin's managers over one backend's repositories on a freshly migrated database.
     /// </summary>
-    public abstract class AuthenticationJobTests : IDisposable
+    public abstract class AuthenticationTests : IDisposable
     {
         private const string Password = "Secret123";
         private readonly IDbConnection _connection;
@@ -26,7 +26,7 @@ namespace Security.Tests.Database
         private readonly PasswordResetManager _passwordResetManager;
         private readonly Guid _organisationId;
 
-        protected AuthenticationJobTests(Backend backend)
+        protected AuthenticationTests(Backend backend)
         {
             _connection = backend.Connect();
             Assert.True(backend.Migrations(_connection).UpdateMigrations());
@@ -346,16 +346,16 @@ namespace Security.Tests.Database
     }
 
     [Collection("MySql")]
-    public class MySqlAuthenticationJobTests : AuthenticationJobTests
+    public class MySqlAuthenticationTests : AuthenticationTests
     {
-        public MySqlAuthenticationJobTests() : base(new MySqlBackend())
+        public MySqlAuthenticationTests() : base(new MySqlBackend())
         {
         }
     }
 
-    public class SqlServerAuthenticationJobTests : AuthenticationJobTests
+    public class SqlServerAuthenticationTests : AuthenticationTests
     {
-        public SqlServerAuthenticationJobTests() : base(new SqlServerBackend())
+        public SqlServerAuthenticationTests() : base(new SqlServerBackend())
         {
         }
     }
