@@ -25,11 +25,11 @@ namespace Velvelin.Authentication.Data.SqlServer
         /// </summary>
         public IPasswordResetToken Create(Guid identityId)
         {
-            Guid tokenId = Guid.NewGuid();
-            int result = DbConnection.Execute("INSERT [PasswordResetToken] (identityId, token) VALUES (@identityId, @token)", new { identityId = identityId, token = tokenId });
+            Guid token = Guid.NewGuid();
+            int result = DbConnection.Execute("INSERT [PasswordResetToken] (identityId, token) VALUES (@identityId, @token)", new { identityId = identityId, token = token });
             if (result == 0)
                 return null;
-            return new PasswordResetToken() { IdentityId = identityId, Token = tokenId };
+            return new PasswordResetToken() { IdentityId = identityId, Token = token };
         }
 
 
